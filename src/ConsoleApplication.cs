@@ -13,13 +13,13 @@ namespace GALREVAN.MigrationBase
     /// </summary>
     public class ConsoleApplication : IConsoleApplication
     {
-        private readonly IMigrationService _migrationService;
+        private readonly MigrationServices.IMigrationService _migrationService;
         /// <summary>
         /// Only its ApplicationId is read, and it is passed unchanged to every page and record.
         /// </summary>
         private readonly IApplicationEntity _applicationId;
 
-        public ConsoleApplication(IMigrationService migrationService, IApplicationEntity applicationId)
+        public ConsoleApplication(MigrationServices.IMigrationService migrationService, IApplicationEntity applicationId)
         {
             this._migrationService = migrationService;
             this._applicationId = applicationId;

@@ -9,6 +9,7 @@ using GALREVAN.MigrationBase.Factory;
 using GALREVAN.MigrationBase.Migration;
 using Serilog;
 using Serilog.Events;
+using Serilog.Extensions;
 
 namespace GALREVAN.MigrationBase.Extensions
 {
@@ -42,9 +43,9 @@ namespace GALREVAN.MigrationBase.Extensions
                 serviceCollection.AddSingleton(setting);
             }
 
-            var migrationArgument = MigrationHelper.BuildMigrationArgument(configuration, arguments);
+            var migrationArgument = MigrationHepler.BuildMigrationArgument(configuration, arguments);
             serviceCollection.AddSingleton(migrationArgument);
-            var environment = MigrationHelper.BuildEnvironments(arguments);
+            var environment = MigrationHepler.BuildEnvironments(arguments);
             // Dots become dashes in the folder name, so version 1.2 gives "versionPath1-2".
             var version = !string.IsNullOrEmpty(migrationArgument.Version)
                 ? "versionPath" + $"{migrationArgument.Version.Replace(".", "-")}"

@@ -5,6 +5,7 @@ using Microsoft.Data.SqlClient;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Serilog;
+using Serilog.Extensions;
 using GALREVAN.MigrationBase.Common;
 using GALREVAN.MigrationBase.Configuration;
 using GALREVAN.MigrationBase.Extensions;
@@ -31,7 +32,7 @@ namespace GALREVAN.MigrationBase.Handler
         public ServiceProviderHandler(string[] arguments)
         {
             _arguments = arguments;
-            Environment = MigrationHelper.BuildEnvironments(arguments);
+            Environment = MigrationHepler.BuildEnvironments(arguments);
             ServiceCollection = new ServiceCollection();
         }
 
@@ -39,7 +40,7 @@ namespace GALREVAN.MigrationBase.Handler
         {
             ServiceProvider = serviceProvider;
             _arguments = arguments;
-            Environment = MigrationHelper.BuildEnvironments(arguments);
+            Environment = MigrationHepler.BuildEnvironments(arguments);
             ServiceCollection = new ServiceCollection();
         }
 
@@ -113,12 +114,12 @@ namespace GALREVAN.MigrationBase.Handler
 
         public virtual IConfigurationBuilder MigrationConfigurationBuilder()
         {
-            return Environment.CreateDefaultMigrationConfigurationBuilder();
+            return MigrationHepler.CreateDefaultMigrationConfigurationBuilder(Environment);
         }
 
         public virtual MigrationArgument MigrationArgumentBuilder()
         {
-            var migrationArgument = Configuration.BuildMigrationArgument(_arguments);
+            var migrationArgument = MigrationHepler.BuildMigrationArgument(Configuration, _arguments);
             return migrationArgument;
         }
 

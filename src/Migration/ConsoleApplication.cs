@@ -22,7 +22,7 @@ namespace GALREVAN.MigrationBase.Migration
         {
             // The same cached system user is passed as actor to every record, so all writes carry
             // that identity.
-            var fakeActor = MigrationHelper.GetMigrationRequestUser();
+            var fakeActor = MigrationHepler.GetMigrationRequestUser();
             await _migrationService.MigrateAsync(_argument.ApplicationId, fakeActor);
         }
     }
