@@ -170,9 +170,9 @@ namespace GALREVAN.MigrationBase.Common
         {
             var migrationDateTime = GetMigrationDateTime();
             var daysInMonth = migrationDateTime.Day;
-            // First day of the next month, keeping the time of day. Example: 2020-01-07 becomes
-            // 2020-02-07, minus 6 days gives 2020-02-01.
-            var endMonth = migrationDateTime.AddMonths(1).AddDays(-(daysInMonth - 1));
+            // First day of the next month, keeping the time of day. Example: 2020-01-07 minus 6 days
+            // gives 2020-01-01, plus one month gives 2020-02-01.
+            var endMonth = migrationDateTime.AddDays(-(daysInMonth - 1)).AddMonths(1);
 
             return endMonth;
         }
@@ -182,9 +182,9 @@ namespace GALREVAN.MigrationBase.Common
             var migrationDateTime = GetMigrationDateTime();
             var daysInMonth = migrationDateTime.Day;
             var monthsInYear = migrationDateTime.Month;
-            // First day of the next year. Example: 2020-03-15 gives 2021-03-15, then 2021-01-15,
+            // First day of the next year. Example: 2020-03-15 gives 2020-03-01, then 2020-01-01,
             // then 2021-01-01.
-            var endYear = migrationDateTime.AddYears(1).AddMonths(-(monthsInYear - 1)).AddDays(-(daysInMonth - 1));
+            var endYear = migrationDateTime.AddDays(-(daysInMonth - 1)).AddMonths(-(monthsInYear - 1)).AddYears(1);
 
             return endYear;
         }

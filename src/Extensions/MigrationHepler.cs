@@ -96,11 +96,11 @@ public static class MigrationHepler
         var currentMonth = argument.GetMigrationDateTime();
         var day = currentMonth.Day;
 
-        var newDate = currentMonth.AddMonths(1);
+        var newDate = currentMonth.AddDays(-(day - 1));
 
-        // Moves back to the first day of the following month, keeping the time of day; 2024-03-15
-        // becomes 2024-04-15, minus 14 days gives 2024-04-01.
-        return newDate.AddDays(-(day - 1));
+        // Moves to the first day of the following month, keeping the time of day; 2024-03-15
+        // minus 14 days becomes 2024-03-01, plus one month gives 2024-04-01.
+        return newDate.AddMonths(1);
     }
 
     public static DateTime GetEndYear(this MigrationArgument argument)
@@ -109,12 +109,12 @@ public static class MigrationHepler
         var day = currentYear.Day;
         var month = currentYear.Month;
 
-        var newDate = currentYear.AddYears(1);
+        var newDate = currentYear.AddDays(-(day - 1));
 
-        // Rolls back to January of the following year; 2024-03-15 becomes 2025-03-15, then
-        // 2025-01-15, and line 108 gives 2025-01-01.
+        // Rolls back to January and on to the following year; 2024-03-15 becomes 2024-03-01, then
+        // 2024-01-01, and the last line gives 2025-01-01.
         newDate = newDate.AddMonths(-(month - 1));
 
-        return newDate.AddDays(-(day - 1));
+        return newDate.AddYears(1);
     }
 }

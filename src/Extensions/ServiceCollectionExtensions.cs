@@ -45,6 +45,7 @@ namespace GALREVAN.MigrationBase.Extensions
 
             var migrationArgument = MigrationHepler.BuildMigrationArgument(configuration, arguments);
             serviceCollection.AddSingleton(migrationArgument);
+            serviceCollection.AddSingleton<Framework.Entities.Interfaces.IApplicationEntity>(migrationArgument);
             var environment = MigrationHepler.BuildEnvironments(arguments);
             // Dots become dashes in the folder name, so version 1.2 gives "versionPath1-2".
             var version = !string.IsNullOrEmpty(migrationArgument.Version)

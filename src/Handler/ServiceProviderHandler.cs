@@ -79,7 +79,7 @@ namespace GALREVAN.MigrationBase.Handler
 
             // -----------------------------
             // Register Migration Base service
-            services.AddScoped<IConsoleApplication, ConsoleApplication>();
+            services.AddScoped<IConsoleApplication, Migration.ConsoleApplication>();
 
             // Null when neither settings section exists; then no dictionary is registered and
             // resolving the connection factory fails.
