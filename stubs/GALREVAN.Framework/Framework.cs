@@ -52,7 +52,6 @@ namespace GALREVAN.Framework.Entities
 
 namespace GALREVAN.Framework.Entities.Enums
 {
-    [Flags]
     public enum AccessType
     {
         All = 0x7F
