@@ -33,11 +33,11 @@ namespace GALREVAN.MigrationBase.Handler
         /// <summary>
         /// Virtual so a derived handler can change the run sequence.
         /// </summary>
-        public virtual async Task Run()
+        public virtual async Task RunAsync()
         {
             var userRequest = MigrationHepler.GetMigrationRequestUser();
-            // The connection is disposed when Run returns, so the migration service must finish
-            // all work on it before its task completes. It is not opened here.
+            // The connection is disposed when RunAsync returns, so the migration service must
+            // finish all work on it before its task completes. It is not opened here.
             using var sql = new SqlConnection(_migrationSettings.ConnectionString);
             await _migrationService.MigrateAsync(_migrationArgument.ApplicationId, sql, userRequest);
         }
