@@ -37,7 +37,7 @@ public static class MigrationHepler
                 {
                     ObjectId = "a1238cb8-3f0b-f432-6b72-4474635d3883",
                     ObjectName = "Anonymous",
-                    AccessType = (Framework.Entities.Enums.AccessType)0x7F,
+                    AccessType = Framework.Entities.Enums.AccessType.All,
                     ObjectType = Framework.Entities.Enums.ObjectType.Role,
                     ObjectCode = "Anonymous"
                 }
