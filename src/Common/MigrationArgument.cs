@@ -169,24 +169,20 @@ namespace GALREVAN.MigrationBase.Common
         public DateTime GetEndMonth()
         {
             var migrationDateTime = GetMigrationDateTime();
-            var daysInMonth = migrationDateTime.Day;
+            var dayOfMonth = migrationDateTime.Day;
             // First day of the next month, keeping the time of day. Example: 2020-01-07 minus 6 days
             // gives 2020-01-01, plus one month gives 2020-02-01.
-            var endMonth = migrationDateTime.AddDays(-(daysInMonth - 1)).AddMonths(1);
-
-            return endMonth;
+            return migrationDateTime.AddDays(-(dayOfMonth - 1)).AddMonths(1);
         }
 
         public DateTime GetEndYear()
         {
             var migrationDateTime = GetMigrationDateTime();
-            var daysInMonth = migrationDateTime.Day;
-            var monthsInYear = migrationDateTime.Month;
+            var dayOfMonth = migrationDateTime.Day;
+            var month = migrationDateTime.Month;
             // First day of the next year. Example: 2020-03-15 gives 2020-03-01, then 2020-01-01,
             // then 2021-01-01.
-            var endYear = migrationDateTime.AddDays(-(daysInMonth - 1)).AddMonths(-(monthsInYear - 1)).AddYears(1);
-
-            return endYear;
+            return migrationDateTime.AddDays(-(dayOfMonth - 1)).AddMonths(-(month - 1)).AddYears(1);
         }
 
         public virtual void BuildPageLimit(int totalRecords)

@@ -119,8 +119,7 @@ namespace GALREVAN.MigrationBase.Handler
 
         public virtual MigrationArgument MigrationArgumentBuilder()
         {
-            var migrationArgument = MigrationHepler.BuildMigrationArgument(Configuration, _arguments);
-            return migrationArgument;
+            return MigrationHepler.BuildMigrationArgument(Configuration, _arguments);
         }
 
         public virtual LoggerConfiguration MigrationLoggingBuilder()
