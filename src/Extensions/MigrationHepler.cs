@@ -93,10 +93,10 @@ public static class MigrationHepler
 
     public static DateTime GetEndMonth(this MigrationArgument argument)
     {
-        var currentMonth = argument.GetMigrationDateTime();
-        var day = currentMonth.Day;
+        var migrationDateTime = argument.GetMigrationDateTime();
+        var day = migrationDateTime.Day;
 
-        var newDate = currentMonth.AddDays(-(day - 1));
+        var newDate = migrationDateTime.AddDays(-(day - 1));
 
         // Moves to the first day of the following month, keeping the time of day; 2024-03-15
         // minus 14 days becomes 2024-03-01, plus one month gives 2024-04-01.
@@ -105,11 +105,11 @@ public static class MigrationHepler
 
     public static DateTime GetEndYear(this MigrationArgument argument)
     {
-        var currentYear = argument.GetMigrationDateTime();
-        var day = currentYear.Day;
-        var month = currentYear.Month;
+        var migrationDateTime = argument.GetMigrationDateTime();
+        var day = migrationDateTime.Day;
+        var month = migrationDateTime.Month;
 
-        var newDate = currentYear.AddDays(-(day - 1));
+        var newDate = migrationDateTime.AddDays(-(day - 1));
 
         // Rolls back to January and on to the following year; 2024-03-15 becomes 2024-03-01, then
         // 2024-01-01, and the last line gives 2025-01-01.
