@@ -23,12 +23,10 @@ namespace GALREVAN.MigrationBase.Extensions
 
             // MigrationDbSettings wins; DbSettings is read only when that section is absent or has
             // a blank ConnectionString.
-            var section = configuration.GetSection("MigrationDbSettings");
-            var setting = section.Get<MigrationDbSettings>();
+            var setting = configuration.GetSection("MigrationDbSettings").Get<MigrationDbSettings>();
             if (setting == null || string.IsNullOrWhiteSpace(setting.ConnectionString))
             {
-                var section2 = configuration.GetSection("DbSettings");
-                setting = section2.Get<MigrationDbSettings>();
+                setting = configuration.GetSection("DbSettings").Get<MigrationDbSettings>();
             }
 
             // With no settings in either section, no connection factory is registered and
@@ -38,7 +36,7 @@ namespace GALREVAN.MigrationBase.Extensions
                 // Key 1 matches the default key used by DbConnectionFactory's parameterless
                 // overloads.
                 serviceCollection.AddSingleton<IDictionary<int, string>>(
-                    new Dictionary<int, string> { { 1, setting?.ConnectionString } });
+                    new Dictionary<int, string> { { 1, setting.ConnectionString } });
                 serviceCollection.AddScoped<IDbConnectionFactory, DbConnectionFactory>();
                 serviceCollection.AddSingleton(setting);
             }
@@ -49,7 +47,7 @@ namespace GALREVAN.MigrationBase.Extensions
             var environment = MigrationHepler.BuildEnvironments(arguments);
             // Dots become dashes in the folder name, so version 1.2 gives "versionPath1-2".
             var version = !string.IsNullOrEmpty(migrationArgument.Version)
-                ? "versionPath" + $"{migrationArgument.Version.Replace(".", "-")}"
+                ? $"versionPath{migrationArgument.Version.Replace(".", "-")}"
                 : string.Empty;
             // The page range keeps parallel runs over different pages in separate folders, e.g.
             // pages 1 to 50 in "environment-1-50".
@@ -63,12 +61,12 @@ namespace GALREVAN.MigrationBase.Extensions
                 "var",
                 "log",
                 $"{migrationArgument.ApplicationId}",
-                $"{version}",
+                version,
                 migrationArgument.MigrationType);
             // Errors go to a sibling "-err" folder as well as the trace log, so failures can be
             // read on their own.
             var errorLogPath = Path.Combine(logPath, pathEnvironment + "-err", "migration-log-.txt");
-            var traceLogPath = Path.Combine(logPath, pathEnvironment ?? "", "migration-log-.txt");
+            var traceLogPath = Path.Combine(logPath, pathEnvironment, "migration-log-.txt");
             // Assigns the global Serilog logger as a side effect of building the service
             // collection.
             Log.Logger = new LoggerConfiguration()

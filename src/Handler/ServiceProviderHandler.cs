@@ -228,7 +228,7 @@ namespace GALREVAN.MigrationBase.Handler
                 // Key 1 is the default connection used by the factory's parameterless methods.
                 dictionaryConnectionString = new Dictionary<int, string>
                 {
-                    { 1, dataBaseSettings?.ConnectionString! }
+                    { 1, dataBaseSettings.ConnectionString }
                 };
             }
 
