@@ -17,12 +17,12 @@ namespace GALREVAN.MigrationBase
         /// <summary>
         /// Only its ApplicationId is read, and it is passed unchanged to every page and record.
         /// </summary>
-        private readonly IApplicationEntity _applicationId;
+        private readonly IApplicationEntity _applicationEntity;
 
-        public ConsoleApplication(MigrationServices.IMigrationService migrationService, IApplicationEntity applicationId)
+        public ConsoleApplication(MigrationServices.IMigrationService migrationService, IApplicationEntity applicationEntity)
         {
             this._migrationService = migrationService;
-            this._applicationId = applicationId;
+            this._applicationEntity = applicationEntity;
         }
 
         public virtual async Task RunAsync()
@@ -31,7 +31,7 @@ namespace GALREVAN.MigrationBase
             RequestUser actor = MigrationHepler.GetMigrationRequestUser();
 
             // Run batch migration
-            await _migrationService.MigrateAsync(_applicationId.ApplicationId, actor);
+            await _migrationService.MigrateAsync(_applicationEntity.ApplicationId, actor);
         }
     }
 }
